@@ -1,5 +1,4 @@
--- Tables of the public database and of each shop's database; both are made from this one file.
--- Column names of the shop tables are the Model property names.
+-- Tables of the public database and of each shop's database; both are made from this file.
 CREATE TABLE News (id INT, title NVARCHAR(200), content NVARCHAR(4000), type INT, time DATETIME);
 CREATE TABLE ErrorRecord (message NVARCHAR(4000), sqltext NVARCHAR(4000), time DATETIME);
 CREATE TABLE Version (id INT, version NVARCHAR(50), url NVARCHAR(400), time DATETIME);
@@ -15,8 +14,8 @@ CREATE TABLE TabIndex (shopid BIGINT, tab_index INT);
 CREATE TABLE PostCode (company_code NVARCHAR(50), company_name NVARCHAR(100));
 CREATE TABLE PrintInfo (shopid BIGINT, tid BIGINT, image_url NVARCHAR(400));
 CREATE TABLE HisMain (shopid BIGINT, tid BIGINT, status NVARCHAR(50), buyer_nick NVARCHAR(100), payment DECIMAL(18,2), created DATETIME, modified DATETIME,
-    receiver_name NVARCHAR(100), receiver_address NVARCHAR(400), receiver_mobile NVARCHAR(50), out_sid NVARCHAR(50), company_code NVARCHAR(50));
-CREATE TABLE HisChild (shopid BIGINT, tid BIGINT, oid BIGINT, num_iid BIGINT, sku_id BIGINT, title NVARCHAR(200), price DECIMAL(18,2), num INT, status NVARCHAR(50));
+    receiver_name NVARCHAR(100), out_sid NVARCHAR(50), company_code NVARCHAR(50));
+CREATE TABLE HisChild (shopid BIGINT, tid BIGINT, oid BIGINT, num_iid BIGINT, sku_id BIGINT, status NVARCHAR(50));
 CREATE TABLE Logistics (shopid BIGINT, tid BIGINT, out_sid NVARCHAR(50), company_code NVARCHAR(50), status NVARCHAR(50), modified DATETIME);
-CREATE TABLE Commondity (shopid BIGINT, num_iid BIGINT, title NVARCHAR(200), price DECIMAL(18,2), num INT, approve_status NVARCHAR(50), modified DATETIME, Is_Syn INT);
-CREATE TABLE Sku (shopid BIGINT, num_iid BIGINT, sku_id BIGINT, properties_name NVARCHAR(400), price DECIMAL(18,2), quantity INT, modified DATETIME, Is_Syn INT);
+CREATE TABLE Commondity (shopid BIGINT, num_iid BIGINT, title NVARCHAR(200), approve_status NVARCHAR(50), modified DATETIME, Is_Syn INT);
+CREATE TABLE Sku (shopid BIGINT, num_iid BIGINT, sku_id BIGINT, quantity INT, Is_Syn INT);

@@ -1,8 +1,4 @@
-/*
- * Data-access classes. Methods without a connection use the public database; the others use the
- * shop database named by the caller's connection string or open SqlConnection. Values always go
- * in as parameters named after the argument or Model property; SQL text from a caller runs as given.
- */
+// Data-access classes: without a connection they use the public database (setting PublicConnectionString).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -13,10 +9,8 @@ using static DAL.SqlHelper;
 
 namespace DAL
 {
-    /// <summary>The one helper every data-access class runs its SQL through.</summary>
     internal static class SqlHelper
     {
-        /// <summary>The public database: the PublicConnectionString environment variable, else a file here.</summary>
         public static string Public => Environment.GetEnvironmentVariable("PublicConnectionString") ?? "Data Source=public.db";
 
         private static SqlConnection Open(string con)
@@ -26,7 +20,6 @@ namespace DAL
             return connection;
         }
 
-        /// <summary>Binds each public property of each argument object as @name; the first one bound wins.</summary>
         private static SqlCommand Command(SqlConnection connection, string sql, object[] args)
         {
             var command = new SqlCommand(sql, connection);
@@ -43,12 +36,6 @@ namespace DAL
             using (var connection = Open(con)) return Execute(connection, sql, args);
         }
 
-        public static object Scalar(string con, string sql, params object[] args)
-        {
-            using (var connection = Open(con)) return Command(connection, sql, args).ExecuteScalar();
-        }
-
-        /// <summary>Runs sql once for each item, binding args before the item's properties, and adds up the rows affected.</summary>
         public static long Each<T>(string con, string sql, List<T> list, object args = null)
         {
             using (var connection = Open(con)) return list.Sum(item => Execute(connection, sql, args, item));
@@ -66,17 +53,17 @@ namespace DAL
             using (var connection = new SqlConnection(con)) return Fill(connection, sql, args);
         }
 
-        /// <summary>Builds one T from each row of the first table, by column name.</summary>
-        public static List<T> Read<T>(DataSet set) where T : new()
+        // Builds a T from the values that value gives for its property names (null or DBNull: left unset).
+        public static T Build<T>(Func<string, object> value) where T : new()
         {
-            return set.Tables[0].Rows.Cast<DataRow>().Select(row =>
-            {
-                var item = new T();
-                foreach (var p in typeof(T).GetProperties().Where(p => row.Table.Columns.Contains(p.Name) && row[p.Name] != DBNull.Value))
-                    p.SetValue(item, Convert.ChangeType(row[p.Name], p.PropertyType));
-                return item;
-            }).ToList();
+            var item = new T();
+            foreach (var p in typeof(T).GetProperties())
+                if (value(p.Name) is object v && v != DBNull.Value) p.SetValue(item, Convert.ChangeType(v, p.PropertyType));
+            return item;
         }
+
+        public static List<T> Read<T>(DataSet set) where T : new()
+            => set.Tables[0].Rows.Cast<DataRow>().Select(row => Build<T>(name => row.Table.Columns.Contains(name) ? row[name] : null)).ToList();
 
         private static IEnumerable<string> Names(Type type) => type.GetProperties().Select(p => p.Name);
 
@@ -86,13 +73,10 @@ namespace DAL
 
         public static string Insert<T>(string table, params string[] more) => Insert(table, Names(typeof(T)).Concat(more));
 
-        /// <summary>Updates the row of the shop keyed by key with every property of T and the more columns.</summary>
         public static string Update<T>(string table, string key, params string[] more) => $"UPDATE {table} SET {Pairs(Names(typeof(T)).Concat(more), ",")} WHERE shopid=@shopid AND {key}=@{key}";
 
-        /// <summary>Inserts args as a row of a public table.</summary>
         public static long Insert(string table, object args) => Execute(Public, Insert(table, Names(args.GetType())), args);
 
-        /// <summary>Updates the public table's rows that match args on the keys, or inserts args when none does.</summary>
         public static long Save(string table, object args, params string[] keys)
         {
             long rows = Execute(Public, $"UPDATE {table} SET {Pairs(Names(args.GetType()).Except(keys), ",")} WHERE {Pairs(keys, " AND ")}", args);
@@ -119,7 +103,6 @@ namespace DAL
 
     public class ClientUpdate
     {
-        /// <summary>The files of the newest version of the given client type.</summary>
         public DataSet GetLastVersion(int type) => Fill(Public, "SELECT * FROM UpdateFile WHERE type=@type AND id=(SELECT MAX(id) FROM UpdateFile WHERE type=@type)", new { type });
     }
 
@@ -183,13 +166,11 @@ namespace DAL
     {
         public long GetList(List<Commondity> list, string con, int Is_Syn) => Each(con, Insert<Commondity>("Commondity", "Is_Syn"), list, new { Is_Syn });
 
-        /// <summary>Stores each item with status as its approve_status.</summary>
         public long UpdateCommonList(List<Commondity> list, long shopid, string status, string con, int Is_Syn) => Each(con, Update<Commondity>("Commondity", "num_iid", "Is_Syn"), list, new { shopid, approve_status = status, Is_Syn });
 
         public long DeleteGoods(string num_iid, string con) => Execute(con, "DELETE FROM Commondity WHERE num_iid=@num_iid", new { num_iid });
 
-        /// <summary>The first title that "SELECT title FROM Commondity " + append reads, or null.</summary>
-        public string GetGoodTitile(string con, string append) => Scalar(con, "SELECT title FROM Commondity " + append) as string;
+        public string GetGoodTitile(string con, string append) => Fill(con, "SELECT title FROM Commondity " + append).Tables[0].Rows.Cast<DataRow>().Select(r => r[0] as string).FirstOrDefault();
     }
 
     public class GetPublicConnectionString
@@ -208,7 +189,6 @@ namespace DAL
 
     public class GetShopList
     {
-        /// <summary>The shops whose user name is that of the user.</summary>
         public List<ShopInfo> GetShopLists(long userid) => Read<ShopInfo>(Fill(Public, "SELECT Shop.* FROM Shop JOIN Users ON Users.username=Shop.username WHERE Users.userid=@userid", new { userid }));
 
         public ShopInfo GetSingleShopInfo(long shopid) => Read<ShopInfo>(Fill(Public, "SELECT * FROM Shop WHERE shopid=@shopid", new { shopid })).FirstOrDefault();
@@ -220,7 +200,6 @@ namespace DAL
         public long InsertShopinfo(long shopid, string username, string password, string appkey, string appsecret, string sessionkey, int allow)
             => Insert("Shop", new { shopid, username, password, appkey, appsecret, sessionkey, allow });
 
-        /// <summary>Deletes the shop's trades, items, shipping, goods and SKUs from its database.</summary>
         public long DeleteAllData(long shopid, string con)
             => Execute(con, string.Concat(new[] { "HisMain", "HisChild", "Logistics", "Commondity", "Sku" }.Select(t => $"DELETE FROM {t} WHERE shopid=@shopid;")), new { shopid });
 
@@ -242,7 +221,6 @@ namespace DAL
 
         public DataSet GetAllPost_code(string append) => Fill(Public, "SELECT * FROM PostCode " + append);
 
-        /// <summary>Runs sql1, then sql2, with @shopid bound.</summary>
         public long Update_ImageUrl(long shopid, string sql1, string sql2) => Execute(Public, sql1, new { shopid }) + Execute(Public, sql2, new { shopid });
 
         public long DeleteFromPrintInfo(string sql) => Execute(Public, sql);
@@ -252,8 +230,7 @@ namespace DAL
 
     public class UserLogin
     {
-        /// <summary>1 when a user has this name and password, else 0.</summary>
-        public int CheckUser(string username, string password) => Convert.ToInt32(Scalar(Public, "SELECT COUNT(*) FROM Users WHERE username=@username AND password=@password", new { username, password }));
+        public int CheckUser(string username, string password) => Convert.ToInt32(Fill(Public, "SELECT COUNT(*) FROM Users WHERE username=@username AND password=@password", new { username, password }).Tables[0].Rows[0][0]);
 
         public DataSet GetUserInfo(string username) => Fill(Public, "SELECT * FROM Users WHERE username=@username", new { username });
 

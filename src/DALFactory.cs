@@ -1,8 +1,5 @@
-/*
- * Marketplace clients. Each call posts to the marketplace's REST gateway with the shop's app key,
- * session key and an md5 signature made with the app secret, and adds the Model objects built from
- * the answer to the caller's list. A call returns false when the marketplace answers with an error.
- */
+// Marketplace clients: each call posts to the REST gateway (setting MarketplaceGateway), adds the Model
+// objects built from the answer to the caller's list, and returns false when the answer is an error.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -11,34 +8,20 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using DAL;
 using Model;
 using static DALFactory.Marketplace;
 
 namespace DALFactory
 {
-    /// <summary>The gateway calls that every client shares.</summary>
     internal static class Marketplace
     {
-        /// <summary>The gateway: the MarketplaceGateway environment variable, else this machine.</summary>
         public static string Gateway => Environment.GetEnvironmentVariable("MarketplaceGateway") ?? "http://localhost:8090/router/rest";
-
-        private const int PageSize = 100;
         private static readonly HttpClient http = new HttpClient();
-        private static readonly JsonSerializerOptions json = new JsonSerializerOptions { NumberHandling = JsonNumberHandling.AllowReadingFromString, Converters = { new TimeConverter() } };
-
-        /// <summary>The marketplace writes times as "yyyy-MM-dd HH:mm:ss".</summary>
-        private class TimeConverter : JsonConverter<DateTime>
-        {
-            public override DateTime Read(ref Utf8JsonReader reader, Type type, JsonSerializerOptions options) => DateTime.Parse(reader.GetString());
-
-            public override void Write(Utf8JsonWriter writer, DateTime value, JsonSerializerOptions options) => writer.WriteStringValue(Time(value));
-        }
 
         private static string Time(DateTime time) => time.ToString("yyyy-MM-dd HH:mm:ss");
 
-        /// <summary>Calls method and returns the body of its answer, or null when the answer is an error. Null or empty fields are left out.</summary>
+        // The body of the answer, or null when it is an error.
         public static JsonElement? Call(string method, string appKey, string appsecret, string session, params (string name, object value)[] fields)
         {
             var form = new SortedDictionary<string, string>(StringComparer.Ordinal) { ["method"] = method, ["app_key"] = appKey, ["timestamp"] = Time(DateTime.Now), ["format"] = "json", ["v"] = "2.0", ["sign_method"] = "md5", ["session"] = session };
@@ -49,157 +32,118 @@ namespace DALFactory
             return answer.Name == "error_response" ? null : answer.Value;
         }
 
-        /// <summary>The rows of a list answer, which holds them as {"trades":{"trade":[...]}}.</summary>
+        // The rows of a list such as {"trades":{"trade":[...]}}.
         private static IEnumerable<JsonElement> Rows(JsonElement answer, string row)
-        {
-            return answer.TryGetProperty(row + "s", out var rows) && rows.TryGetProperty(row, out var array) ? array.EnumerateArray() : Enumerable.Empty<JsonElement>();
-        }
+            => answer.TryGetProperty(row + "s", out var rows) && rows.TryGetProperty(row, out var array) ? array.EnumerateArray() : Enumerable.Empty<JsonElement>();
 
-        /// <summary>Calls method page after page until all its rows are read (a list without total_results is one page); null on an error.</summary>
+        // All rows of a list call, 100 a page until a page is not full; null on an error.
         public static List<JsonElement> Pages(string method, string appKey, string appsecret, string session, string row, params (string, object)[] fields)
         {
             var all = new List<JsonElement>();
             for (int page = 1; ; page++)
             {
-                var answer = Call(method, appKey, appsecret, session, fields.Append(("page_no", page)).Append(("page_size", PageSize)).ToArray());
+                var answer = Call(method, appKey, appsecret, session, fields.Append(("page_no", page)).Append(("page_size", 100)).ToArray());
                 if (answer == null) return null;
-                int before = all.Count;
-                all.AddRange(Rows(answer.Value, row));
-                if (all.Count == before || !answer.Value.TryGetProperty("total_results", out var total) || all.Count >= total.GetInt64()) return all;
+                var rows = Rows(answer.Value, row).ToList();
+                all.AddRange(rows);
+                if (rows.Count < 100) return all;
             }
         }
 
-        /// <summary>The one row of an answer such as {"trade":{...}}, as a list; null on an error.</summary>
+        // The one row of an answer such as {"trade":{...}}; null on an error.
         public static List<JsonElement> One(string row, string method, string appKey, string appsecret, string session, params (string, object)[] fields)
-        {
-            var answer = Call(method, appKey, appsecret, session, fields);
-            return answer == null ? null : new List<JsonElement> { answer.Value.GetProperty(row) };
-        }
+            => Call(method, appKey, appsecret, session, fields) is JsonElement answer ? new List<JsonElement> { answer.GetProperty(row) } : null;
 
-        /// <summary>The trades created in the window, or with changed set, those modified in it.</summary>
-        public static List<JsonElement> Trades(bool changed, string appKey, string appsecret, string session, DateTime startTime, DateTime endTime)
-        {
-            string by = changed ? "modified" : "created";
-            return Pages(changed ? "taobao.trades.sold.increment.get" : "taobao.trades.sold.get", appKey, appsecret, session, "trade", ("start_" + by, startTime), ("end_" + by, endTime));
-        }
+        public static List<JsonElement> Trades(string appKey, string appsecret, string session, DateTime startTime, DateTime endTime)
+            => Pages("taobao.trades.sold.increment.get", appKey, appsecret, session, "trade", ("start_modified", startTime), ("end_modified", endTime));
 
         public static List<JsonElement> FullTrade(string appKey, string appsecret, string session, long tid) => One("trade", "taobao.trade.fullinfo.get", appKey, appsecret, session, ("tid", tid));
 
-        public static T To<T>(JsonElement row, long shopid)
-        {
-            var item = row.Deserialize<T>(json);
-            typeof(T).GetProperty("shopid").SetValue(item, shopid);
-            return item;
-        }
+        public static T To<T>(JsonElement row, long shopid) where T : new()
+            => SqlHelper.Build<T>(name => name == "shopid" ? shopid : row.TryGetProperty(name, out var value) ? value.ToString() : null);
 
-        /// <summary>Adds the rows that keep accepts to list; false when rows is null, that is, on an error.</summary>
-        public static bool Add<T>(List<T> list, List<JsonElement> rows, long shopid, Func<T, bool> keep = null)
+        private static HashSet<long> Stored(string con, long shopid, string id, string table)
+            => SqlHelper.Fill(con, $"SELECT {id} FROM {table} WHERE shopid=@shopid", new { shopid }).Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToInt64(r[0])).ToHashSet();
+
+        public static bool Add<T>(List<T> list, List<JsonElement> rows, long shopid, Func<T, bool> keep = null) where T : new()
         {
             if (rows == null) return false;
             list.AddRange(rows.Select(r => To<T>(r, shopid)).Where(keep ?? (item => true)));
             return true;
         }
 
-        /// <summary>Adds the items (orders) of the trades that keep accepts to list; false on an error.</summary>
-        public static bool AddItems(List<TradeDetail> list, List<JsonElement> trades, long shopid, Func<TradeDetail, bool> keep)
+        // Adds the trades that are (stored) or are not yet (!stored) in the shop database of con.
+        public static bool AddTrades(List<Trade> list, List<JsonElement> trades, long shopid, string con, bool stored)
         {
-            if (trades == null) return false;
-            foreach (var trade in trades)
-                foreach (var item in Rows(trade, "order").Select(o => To<TradeDetail>(o, shopid)))
+            var ids = Stored(con, shopid, "tid", "HisMain");
+            return Add(list, trades, shopid, t => ids.Contains(t.tid) == stored);
+        }
+
+        // Adds the items (orders) of the trades; with con, only those that are (stored) or are not yet in its database.
+        public static bool AddItems(List<TradeDetail> list, List<JsonElement> trades, long shopid, string con = null, bool stored = true)
+        {
+            var ids = con == null ? null : Stored(con, shopid, "oid", "HisChild");
+            foreach (var trade in trades ?? new List<JsonElement>())
+                foreach (var item in Rows(trade, "order").Select(o => To<TradeDetail>(o, shopid)).Where(i => (ids?.Contains(i.oid) ?? stored) == stored))
                 {
-                    item.tid = To<Trade>(trade, shopid).tid;
-                    if (keep(item)) list.Add(item);
+                    item.tid = trade.GetProperty("tid").GetInt64();
+                    list.Add(item);
                 }
-            return true;
+            return trades != null;
         }
-
-        /// <summary>The ids that the sql reads from the shop database.</summary>
-        private static HashSet<long> Ids(string con, string sql, long shopid)
-        {
-            return SqlHelper.Fill(con, sql, new { shopid }).Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToInt64(r[0])).ToHashSet();
-        }
-
-        public static HashSet<long> StoredTrades(string con, long shopid) => Ids(con, "SELECT tid FROM HisMain WHERE shopid=@shopid", shopid);
-
-        public static HashSet<long> StoredItems(string con, long shopid) => Ids(con, "SELECT oid FROM HisChild WHERE shopid=@shopid", shopid);
     }
 
     public class GetHisMain
     {
-        /// <summary>Adds the trades created in the window that the shop database does not hold yet.</summary>
         public bool TradingInformation(string appKey, string appsecret, string session, DateTime startTime, DateTime endTime, long shopid, List<Trade> list, string con)
-        {
-            var stored = StoredTrades(con, shopid);
-            return Add(list, Trades(false, appKey, appsecret, session, startTime, endTime), shopid, t => !stored.Contains(t.tid));
-        }
+            => AddTrades(list, Trades(appKey, appsecret, session, startTime, endTime), shopid, con, false);
 
         public bool GetSingleTrade(List<Trade> list, string appKey, string appsecret, string session, long shopid, long tid)
             => Add(list, FullTrade(appKey, appsecret, session, tid), shopid);
     }
 
-    /// <summary>Trades changed in a window: those stored already, to update, or those not stored yet.</summary>
     public class GetNewHisMainIncremental
     {
         public bool IncrementalTradingDetailInformation(string appKey, string appsecret, string session, DateTime startTime, DateTime endTime, long shopid, List<Trade> list, string con)
-        {
-            var stored = StoredTrades(con, shopid);
-            return Add(list, Trades(true, appKey, appsecret, session, startTime, endTime), shopid, t => stored.Contains(t.tid));
-        }
+            => AddTrades(list, Trades(appKey, appsecret, session, startTime, endTime), shopid, con, true);
 
         public bool UpodateSingleTrade(List<Trade> list, string appKey, string appsecret, string session, long shopid, long tid, string con)
-        {
-            var stored = StoredTrades(con, shopid);
-            return Add(list, FullTrade(appKey, appsecret, session, tid), shopid, t => stored.Contains(t.tid));
-        }
+            => AddTrades(list, FullTrade(appKey, appsecret, session, tid), shopid, con, true);
 
         public bool GetNewIncrementalTradingDetailInformation(string appKey, string appsecret, string session, DateTime startTime, DateTime endTime, long shopid, List<Trade> list, string con)
-        {
-            var stored = StoredTrades(con, shopid);
-            return Add(list, Trades(true, appKey, appsecret, session, startTime, endTime), shopid, t => !stored.Contains(t.tid));
-        }
+            => AddTrades(list, Trades(appKey, appsecret, session, startTime, endTime), shopid, con, false);
     }
 
     public class GetHisChild
     {
         public bool TradeDetailInformation(string appKey, string appsecret, string session, DateTime startTime, DateTime endTime, long shopid, List<TradeDetail> list)
-            => AddItems(list, Trades(false, appKey, appsecret, session, startTime, endTime), shopid, item => true);
+            => AddItems(list, Trades(appKey, appsecret, session, startTime, endTime), shopid);
 
         public bool GetSingleChildTrade(List<TradeDetail> list, string appKey, string appsecret, string session, long shopid, long tid)
-            => AddItems(list, FullTrade(appKey, appsecret, session, tid), shopid, item => true);
+            => AddItems(list, FullTrade(appKey, appsecret, session, tid), shopid);
     }
 
-    /// <summary>Items of trades changed in a window: those stored already, to update, or those not stored yet.</summary>
     public class GetHisChildIncremental
     {
         public bool IncrementalTradingInformation(string appKey, string appsecret, string session, DateTime startTime, DateTime endTime, long shopid, List<TradeDetail> list, string con)
-        {
-            var stored = StoredItems(con, shopid);
-            return AddItems(list, Trades(true, appKey, appsecret, session, startTime, endTime), shopid, item => stored.Contains(item.oid));
-        }
+            => AddItems(list, Trades(appKey, appsecret, session, startTime, endTime), shopid, con, true);
 
         public bool GetSingleDetailTrad(List<TradeDetail> list, string appKey, string appsecret, string session, long shopid, long tid, string con)
-        {
-            var stored = StoredItems(con, shopid);
-            return AddItems(list, FullTrade(appKey, appsecret, session, tid), shopid, item => stored.Contains(item.oid));
-        }
+            => AddItems(list, FullTrade(appKey, appsecret, session, tid), shopid, con, true);
 
         public bool GetNewIncrementalChildTradingDetailInformation(string appKey, string appsecret, string session, DateTime startTime, DateTime endTime, long shopid, List<TradeDetail> list, string con)
-        {
-            var stored = StoredItems(con, shopid);
-            return AddItems(list, Trades(true, appKey, appsecret, session, startTime, endTime), shopid, item => !stored.Contains(item.oid));
-        }
+            => AddItems(list, Trades(appKey, appsecret, session, startTime, endTime), shopid, con, false);
     }
 
     public class GetLogistics
     {
-        /// <summary>Adds the shipping modified in the window, with IsDelivery as the status asked for (empty: any).</summary>
+        // IsDelivery is the shipping status asked for; empty asks for any.
         public bool LogisticsInformation(string appKey, string appsecret, string session, DateTime startTime, DateTime endTime, long shopid, List<Logistics> list, string IsDelivery)
             => Add(list, Pages("taobao.logistics.orders.detail.get", appKey, appsecret, session, "shipping", ("start_modified", startTime), ("end_modified", endTime), ("status", IsDelivery)), shopid);
 
         public bool GetSingleLogicTable(List<Logistics> list, string appKey, string appsecret, string session, long shopid, long tid)
             => Add(list, Pages("taobao.logistics.orders.detail.get", appKey, appsecret, session, "shipping", ("tid", tid)), shopid);
 
-        /// <summary>The shipping rows of the listed trades that the shop database holds.</summary>
         public List<Logistics> GetImportLogistics(List<string> list, long shopid, string con)
             => list.SelectMany(tid => SqlHelper.Read<Logistics>(SqlHelper.Fill(con, "SELECT * FROM Logistics WHERE shopid=@shopid AND tid=@tid", new { shopid, tid }))).ToList();
 
@@ -218,11 +162,10 @@ namespace DALFactory
 
     public class GetSku
     {
-        /// <summary>Adds the SKUs of the shop's items on sale modified since LastSerTime. LastSum is not read.</summary>
+        // The SKUs of the items on sale modified since LastSerTime, 40 items a call, as the marketplace allows.
         public bool SkuInformation(string appKey, string appsecret, string session, long shopid, List<Sku> list, DateTime LastSerTime, int LastSum)
         {
             var items = Pages("taobao.items.onsale.get", appKey, appsecret, session, "item", ("start_modified", LastSerTime));
-            // The marketplace takes at most 40 num_iids a call.
             return items != null && items.Select(i => To<Commondity>(i, shopid).num_iid).Chunk(40)
                 .All(some => Add(list, Pages("taobao.item.skus.get", appKey, appsecret, session, "sku", ("num_iids", string.Join(",", some))), shopid));
         }
@@ -236,7 +179,6 @@ namespace DALFactory
         public DateTime GetDate(string appkey, string appsecret) => DateTime.Parse(Call("taobao.time.get", appkey, appsecret, null).Value.GetProperty("time").GetString());
     }
 
-    /// <summary>Turns on the marketplace's message service for the shop.</summary>
     public class CustomizeMessage
     {
         public bool StartMessage(string appkey, string appsecret, string sessionKey)

@@ -1,12 +1,8 @@
-/*
- * Entity classes filled from the marketplace's answers and stored in the shop database. Property
- * names are the marketplace's own field names, which are also the column names in sql/schema.sql.
- */
+// Entities filled from the marketplace's answers; property names are its field names and the columns in sql/schema.sql.
 using System;
 
 namespace Model
 {
-    /// <summary>A trade header (table HisMain).</summary>
     public class Trade
     {
         public long shopid { get; set; }
@@ -17,13 +13,10 @@ namespace Model
         public DateTime created { get; set; }
         public DateTime modified { get; set; }
         public string receiver_name { get; set; }
-        public string receiver_address { get; set; }
-        public string receiver_mobile { get; set; }
         public string out_sid { get; set; }
         public string company_code { get; set; }
     }
 
-    /// <summary>One item of a trade (table HisChild).</summary>
     public class TradeDetail
     {
         public long shopid { get; set; }
@@ -31,13 +24,9 @@ namespace Model
         public long oid { get; set; }
         public long num_iid { get; set; }
         public long sku_id { get; set; }
-        public string title { get; set; }
-        public decimal price { get; set; }
-        public int num { get; set; }
         public string status { get; set; }
     }
 
-    /// <summary>The shipping of a trade (table Logistics).</summary>
     public class Logistics
     {
         public long shopid { get; set; }
@@ -48,31 +37,23 @@ namespace Model
         public DateTime modified { get; set; }
     }
 
-    /// <summary>A shop's item on sale (table Commondity).</summary>
     public class Commondity
     {
         public long shopid { get; set; }
         public long num_iid { get; set; }
         public string title { get; set; }
-        public decimal price { get; set; }
-        public int num { get; set; }
         public string approve_status { get; set; }
         public DateTime modified { get; set; }
     }
 
-    /// <summary>A stock-keeping unit of an item (table Sku).</summary>
     public class Sku
     {
         public long shopid { get; set; }
         public long num_iid { get; set; }
         public long sku_id { get; set; }
-        public string properties_name { get; set; }
-        public decimal price { get; set; }
         public int quantity { get; set; }
-        public DateTime modified { get; set; }
     }
 
-    /// <summary>A row of the public database's Shop table.</summary>
     public class ShopInfo
     {
         public long shopid { get; set; }

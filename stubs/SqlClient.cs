@@ -1,8 +1,5 @@
-/*
- * Stand-in for System.Data.SqlClient: no SQL Server can be had on this machine, so these classes
- * hand the work to Microsoft.Data.Sqlite. A connection string names an SQLite database file
- * ("Data Source=shop.db"). Only the members that the project calls are here.
- */
+// Stand-in for System.Data.SqlClient, as no SQL Server can be had here: only the members that the project
+// calls, handing the work to Microsoft.Data.Sqlite ("Data Source=shop.db" names a database file).
 using System.Data.Common;
 using Microsoft.Data.Sqlite;
 

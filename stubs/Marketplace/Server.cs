@@ -1,10 +1,6 @@
-/*
- * Stand-in for the marketplace's REST gateway, which can't be had here. It serves, from a JSON file
- * of one shop's trades, shipping, items and SKUs, just the methods that DALFactory calls: it checks
- * the app key, the md5 signature and the session, answers the marketplace's error form when one is
- * wrong, filters rows by the start_/end_ times and the other fields asked for, pages, and records
- * a shipment so that a trade sent is then seen as sent. Run: dotnet run --project stubs/Marketplace [prefix] [data file]
- */
+// Stand-in for the marketplace's REST gateway, which can't be had here: serves the methods that DALFactory
+// calls from a JSON file of one shop (shop.json), checks app key, md5 signature and session, filters, pages
+// and records shipments. Run: dotnet run --project stubs/Marketplace [prefix]
 using System.Collections.Specialized;
 using System.Net;
 using System.Security.Cryptography;
@@ -18,33 +14,26 @@ namespace Marketplace
     {
         public static void Main(string[] args)
         {
-            Start(args.Length > 0 ? args[0] : "http://localhost:8090/", args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "shop.json"));
-            Console.WriteLine("Marketplace stand-in listening; stop it with Ctrl+C.");
+            Start(args.Length > 0 ? args[0] : "http://localhost:8090/");
             Thread.Sleep(Timeout.Infinite);
         }
 
-        /// <summary>Serves the shop in dataFile at prefix (such as "http://localhost:8090/") until the listener is stopped.</summary>
-        public static HttpListener Start(string prefix, string dataFile)
+        public static void Start(string prefix)
         {
-            var shop = JsonNode.Parse(File.ReadAllText(dataFile)).AsObject();
+            var shop = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "shop.json"))).AsObject();
             var listener = new HttpListener();
             listener.Prefixes.Add(prefix);
             listener.Start();
             new Thread(() =>
             {
-                while (listener.IsListening)
+                while (true)
                 {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch (HttpListenerException) { return; }
+                    var context = listener.GetContext();
                     var form = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
-                    byte[] answer;
-                    lock (shop) answer = Encoding.UTF8.GetBytes(Answer(shop, form).ToJsonString());
-                    context.Response.ContentType = "application/json";
-                    context.Response.OutputStream.Write(answer);
+                    lock (shop) context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(Answer(shop, form).ToJsonString()));
                     context.Response.Close();
                 }
             }) { IsBackground = true }.Start();
-            return listener;
         }
 
         private static JsonObject Error(int code, string msg) => new JsonObject { ["error_response"] = new JsonObject { ["code"] = code, ["msg"] = msg } };
@@ -56,8 +45,7 @@ namespace Marketplace
             string method = form["method"] ?? "";
             var signed = form.AllKeys.Where(k => k != "sign").OrderBy(k => k, StringComparer.Ordinal).Select(k => k + form[k]);
             string secret = (string)shop["app_secret"];
-            if (form["app_key"] != (string)shop["app_key"]) return Error(29, "Invalid app Key");
-            if (form["sign"] != Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(secret + string.Concat(signed) + secret)))) return Error(25, "Invalid signature");
+            if (form["app_key"] != (string)shop["app_key"] || form["sign"] != Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(secret + string.Concat(signed) + secret)))) return Error(25, "Invalid app key or signature");
             if (method != "taobao.time.get" && form["session"] != (string)shop["session"]) return Error(27, "Invalid session");
             JsonNode body = method switch
             {
@@ -66,7 +54,7 @@ namespace Marketplace
                 "taobao.logistics.offline.send" => Send(shop, form),
                 "taobao.trade.fullinfo.get" => One(shop, "trade", form),
                 "taobao.item.get" => One(shop, "item", form),
-                "taobao.trades.sold.get" or "taobao.trades.sold.increment.get" => Page(shop, "trade", form),
+                "taobao.trades.sold.increment.get" => Page(shop, "trade", form),
                 "taobao.logistics.orders.detail.get" => Page(shop, "shipping", form),
                 "taobao.items.onsale.get" => Page(shop, "item", form),
                 "taobao.item.skus.get" => Page(shop, "sku", form),
@@ -78,7 +66,7 @@ namespace Marketplace
 
         private static JsonArray Rows(JsonObject shop, string row) => shop[row + "s"].AsArray();
 
-        /// <summary>The rows that match every field asked for: start_X and end_X bound field X, num_iids lists num_iid, any other field of the row must be equal.</summary>
+        // start_X and end_X bound field X, num_iids lists num_iid, any other field of the row must be equal.
         private static List<JsonNode> Matching(JsonObject shop, string row, NameValueCollection form)
         {
             return Rows(shop, row).Where(r => form.AllKeys.All(key =>
@@ -92,10 +80,7 @@ namespace Marketplace
         }
 
         private static JsonNode One(JsonObject shop, string row, NameValueCollection form)
-        {
-            var found = Matching(shop, row, form).FirstOrDefault();
-            return found == null ? null : new JsonObject { [row] = found.DeepClone() };
-        }
+            => Matching(shop, row, form).FirstOrDefault() is JsonNode found ? new JsonObject { [row] = found.DeepClone() } : null;
 
         private static JsonNode Page(JsonObject shop, string row, NameValueCollection form)
         {
@@ -105,19 +90,13 @@ namespace Marketplace
             return new JsonObject { [row + "s"] = new JsonObject { [row] = new JsonArray(page.ToArray()) }, ["total_results"] = rows.Count };
         }
 
-        /// <summary>Marks the trade as sent and records its shipping with out_sid and company_code.</summary>
         private static JsonNode Send(JsonObject shop, NameValueCollection form)
         {
             var trade = Rows(shop, "trade").FirstOrDefault(t => t["tid"].ToString() == form["tid"]);
             if (trade == null) return null;
             trade["status"] = "WAIT_BUYER_CONFIRM_GOODS";
             trade["modified"] = Now();
-            var shipping = Rows(shop, "shipping").FirstOrDefault(s => s["tid"].ToString() == form["tid"]);
-            if (shipping == null) Rows(shop, "shipping").Add(shipping = new JsonObject { ["tid"] = trade["tid"].DeepClone() });
-            shipping["out_sid"] = form["out_sid"];
-            shipping["company_code"] = form["company_code"];
-            shipping["status"] = "CREATED";
-            shipping["modified"] = Now();
+            Rows(shop, "shipping").Add(new JsonObject { ["tid"] = trade["tid"].DeepClone(), ["out_sid"] = form["out_sid"], ["company_code"] = form["company_code"], ["status"] = "CREATED", ["modified"] = Now() });
             return new JsonObject { ["shipping"] = new JsonObject { ["is_success"] = true } };
         }
     }
