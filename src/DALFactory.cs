@@ -18,6 +18,7 @@ namespace DALFactory
     {
         public static string Gateway => Environment.GetEnvironmentVariable("MarketplaceGateway") ?? "http://localhost:8090/router/rest";
         private static readonly HttpClient http = new HttpClient();
+        private const int PageSize = 100;
 
         private static string Time(DateTime time) => time.ToString("yyyy-MM-dd HH:mm:ss");
 
@@ -36,17 +37,17 @@ namespace DALFactory
         private static IEnumerable<JsonElement> Rows(JsonElement answer, string row)
             => answer.TryGetProperty(row + "s", out var rows) && rows.TryGetProperty(row, out var array) ? array.EnumerateArray() : Enumerable.Empty<JsonElement>();
 
-        // All rows of a list call, 100 a page until a page is not full; null on an error.
+        // All rows of a list call, page after page until a page is not full; null on an error.
         public static List<JsonElement> Pages(string method, string appKey, string appsecret, string session, string row, params (string, object)[] fields)
         {
             var all = new List<JsonElement>();
             for (int page = 1; ; page++)
             {
-                var answer = Call(method, appKey, appsecret, session, fields.Append(("page_no", page)).Append(("page_size", 100)).ToArray());
+                var answer = Call(method, appKey, appsecret, session, fields.Append(("page_no", page)).Append(("page_size", PageSize)).ToArray());
                 if (answer == null) return null;
                 var rows = Rows(answer.Value, row).ToList();
                 all.AddRange(rows);
-                if (rows.Count < 100) return all;
+                if (rows.Count < PageSize) return all;
             }
         }
 
