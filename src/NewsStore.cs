@@ -373,12 +373,12 @@ namespace BLL
         private readonly DAL.GetComIformation info = new DAL.GetComIformation();
         public long SetComIformation(List<Commondity> list, string con, int Is_Syn)
         {
-            return info.GetList(list, con, 0);
+            return info.GetList(list, con, Is_Syn);
         }
 
         public long UpdateCommon(List<Commondity> list, long shopid, string statue, string con, int Is_Syn)
         {
-            return info.UpdateCommonList(list, shopid, statue, con, 0);
+            return info.UpdateCommonList(list, shopid, statue, con, Is_Syn);
         }
 
         public long DeleteGoods(long num_iid,string con)
@@ -494,12 +494,12 @@ namespace BLL
         private readonly DAL.SetSkuInformation sku = new DAL.SetSkuInformation();
         public long SetSkuInformation(List<Sku> list, string con, int Is_Syn)
         {
-            return sku.GetSkuList(list, con, 0);
+            return sku.GetSkuList(list, con, Is_Syn);
         }
 
         public long UpdateSkuList(List<Sku> list, long shopid, string con, int Is_Syn)
         {
-            return sku.UpdateSkuList(list, shopid, con, 0);
+            return sku.UpdateSkuList(list, shopid, con, Is_Syn);
         }
 
         public long DeleteSkuInfo(long num_iid, string con)

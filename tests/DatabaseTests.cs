@@ -104,11 +104,13 @@ public class DatabaseTests
     {
         var goods = new GoodsStore();
         goods.SetComIformation(new List<Commondity> { new() { shopid = 7, num_iid = 5 }, new() { shopid = 7, num_iid = 6 } }, shop, 1);
-        goods.UpdateCommon(new List<Commondity> { new() { num_iid = 5, title = "tea cup" } }, 7, "instock", shop, 0);
-        goods.DeleteGoods(6, shop);
-        Assert.Equal(("tea cup", null), (goods.GetGoodTitile(shop, "WHERE approve_status='instock' AND Is_Syn=0"), goods.GetGoodTitile(shop, "WHERE num_iid=6")));
+        goods.UpdateCommon(new List<Commondity> { new() { num_iid = 5, title = "tea cup" } }, 7, "instock", shop, 2);
         var skus = new SkuStore();
         skus.SetSkuInformation(new List<Sku> { new() { shopid = 7, num_iid = 5, sku_id = 51 }, new() { shopid = 7, num_iid = 5, sku_id = 52 } }, shop, 1);
+        skus.UpdateSkuList(new List<Sku> { new() { num_iid = 5, sku_id = 52 } }, 7, shop, 2);
+        Assert.Equal(new object[] { 2L, 1L, 1L, 2L }, Values("SELECT Is_Syn FROM Commondity UNION ALL SELECT Is_Syn FROM Sku"));
+        goods.DeleteGoods(6, shop);
+        Assert.Equal(("tea cup", null), (goods.GetGoodTitile(shop, "WHERE approve_status='instock'"), goods.GetGoodTitile(shop, "WHERE num_iid=6")));
         Assert.Equal(2, skus.DeleteSkuInfo(5, shop));
         Assert.Equal(1, new GetShoplist().DeleteAllNoneShop(7, shop));
     }
