@@ -84,7 +84,7 @@ namespace DAL
         }
     }
 
-    public class NewInfor
+    public class NewsInfo
     {
         public DataSet GetNewList() => Fill(Public, "SELECT * FROM News WHERE type=0 ORDER BY time DESC");
 
@@ -106,7 +106,7 @@ namespace DAL
         public DataSet GetLastVersion(int type) => Fill(Public, "SELECT * FROM UpdateFile WHERE type=@type AND id=(SELECT MAX(id) FROM UpdateFile WHERE type=@type)", new { type });
     }
 
-    public class QueryInformaotion
+    public class QueryInformation
     {
         public DataSet QueryTradeDetail(string tid, string oid, long shopid, SqlConnection connection) => Fill(connection, "SELECT * FROM HisChild WHERE shopid=@shopid AND tid=@tid AND oid=@oid", new { tid, oid, shopid });
 
@@ -114,9 +114,9 @@ namespace DAL
 
         public long DeleteTrade(string tid, long shopid, SqlConnection connection) => Execute(connection, "DELETE FROM HisMain WHERE shopid=@shopid AND tid=@tid", new { tid, shopid });
 
-        public long DeleteTradedetail(string tid, string oid, long shopid, SqlConnection connection) => Execute(connection, "DELETE FROM HisChild WHERE shopid=@shopid AND tid=@tid AND oid=@oid", new { tid, oid, shopid });
+        public long DeleteTradeDetail(string tid, string oid, long shopid, SqlConnection connection) => Execute(connection, "DELETE FROM HisChild WHERE shopid=@shopid AND tid=@tid AND oid=@oid", new { tid, oid, shopid });
 
-        public DataSet GgetLogsic(string tid, long shopid, SqlConnection connection) => Fill(connection, "SELECT * FROM Logistics WHERE shopid=@shopid AND tid=@tid", new { tid, shopid });
+        public DataSet GetLogistics(string tid, long shopid, SqlConnection connection) => Fill(connection, "SELECT * FROM Logistics WHERE shopid=@shopid AND tid=@tid", new { tid, shopid });
     }
 
     public class SetHisMainInformation
@@ -135,20 +135,20 @@ namespace DAL
 
         public DataSet GetPrintInfo(string con, string sql) => Fill(con, sql);
 
-        public long UpdateTradeStatue(string con, long shopid, long tid, string status) => Execute(con, "UPDATE HisMain SET status=@status WHERE shopid=@shopid AND tid=@tid", new { shopid, tid, status });
+        public long UpdateTradeStatus(string con, long shopid, long tid, string status) => Execute(con, "UPDATE HisMain SET status=@status WHERE shopid=@shopid AND tid=@tid", new { shopid, tid, status });
     }
 
     public class SetHisChildInformation
     {
-        public long GetTeadeDetail(List<TradeDetail> list, string con) => Each(con, Insert<TradeDetail>("HisChild"), list);
+        public long GetTradeDetail(List<TradeDetail> list, string con) => Each(con, Insert<TradeDetail>("HisChild"), list);
 
-        public long UpdateOrserList(List<TradeDetail> list, string con) => Each(con, Update<TradeDetail>("HisChild", "oid"), list);
+        public long UpdateOrderList(List<TradeDetail> list, string con) => Each(con, Update<TradeDetail>("HisChild", "oid"), list);
 
         public long DeleteChildTrade(List<TradeDetail> list, string con) => Each(con, "DELETE FROM HisChild WHERE shopid=@shopid AND oid=@oid", list);
 
-        public DataSet GetPrintChiledInfo(string con, string sql) => Fill(con, sql);
+        public DataSet GetPrintChildInfo(string con, string sql) => Fill(con, sql);
 
-        public long UpdateDetailStatue(string con, long shopid, long tid, string status) => Execute(con, "UPDATE HisChild SET status=@status WHERE shopid=@shopid AND tid=@tid", new { shopid, tid, status });
+        public long UpdateDetailStatus(string con, long shopid, long tid, string status) => Execute(con, "UPDATE HisChild SET status=@status WHERE shopid=@shopid AND tid=@tid", new { shopid, tid, status });
     }
 
     public class SetLogicInformation
@@ -159,10 +159,10 @@ namespace DAL
 
         public long UpdateLogicImportInfo(List<Logistics> list, long shopid, string con) => Each(con, Update<Logistics>("Logistics", "tid"), list, new { shopid });
 
-        public long DeleteInportLogic(long shopid, long tid, string con) => Execute(con, "DELETE FROM Logistics WHERE shopid=@shopid AND tid=@tid", new { shopid, tid });
+        public long DeleteImportLogic(long shopid, long tid, string con) => Execute(con, "DELETE FROM Logistics WHERE shopid=@shopid AND tid=@tid", new { shopid, tid });
     }
 
-    public class GetComIformation
+    public class GetComInformation
     {
         public long GetList(List<Commondity> list, string con, int Is_Syn) => Each(con, Insert<Commondity>("Commondity", "Is_Syn"), list, new { Is_Syn });
 
@@ -170,7 +170,7 @@ namespace DAL
 
         public long DeleteGoods(string num_iid, string con) => Execute(con, "DELETE FROM Commondity WHERE num_iid=@num_iid", new { num_iid });
 
-        public string GetGoodTitile(string con, string append) => Fill(con, "SELECT title FROM Commondity " + append).Tables[0].Rows.Cast<DataRow>().Select(r => r[0] as string).FirstOrDefault();
+        public string GetGoodTitle(string con, string append) => Fill(con, "SELECT title FROM Commondity " + append).Tables[0].Rows.Cast<DataRow>().Select(r => r[0] as string).FirstOrDefault();
     }
 
     public class GetPublicConnectionString
@@ -217,7 +217,7 @@ namespace DAL
 
         public DataSet GetSendInfo(long shopid) => Fill(Public, "SELECT * FROM SendInfo WHERE shopid=@shopid", new { shopid });
 
-        public long UpdatenOut_sid(long shopid, string out_sid, string company) => Save("OutSid", new { shopid, company, out_sid }, "shopid", "company");
+        public long UpdateOut_sid(long shopid, string out_sid, string company) => Save("OutSid", new { shopid, company, out_sid }, "shopid", "company");
 
         public DataSet GetAllPost_code(string append) => Fill(Public, "SELECT * FROM PostCode " + append);
 

@@ -17,12 +17,12 @@ using DAL;
 namespace BLL
 {
     /// <summary>
-    /// Reads list data through one NewInfor instance that is created with the wrapper; both methods
+    /// Reads list data through one NewsInfo instance that is created with the wrapper; both methods
     /// return the DataSet it gives back.
     /// </summary>
     public class NewsStore
     {
-        private readonly NewInfor news = new NewInfor();
+        private readonly NewsInfo news = new NewsInfo();
 
         public DataSet GetNewsPaple()
         {
@@ -143,7 +143,7 @@ namespace BLL
         /// Every CheckAll method takes an SqlConnection from the caller and passes it on. This
         /// class neither opens nor disposes it, so the caller owns the connection's lifetime.
         /// </summary>
-        private readonly DAL.QueryInformaotion query = new DAL.QueryInformaotion();
+        private readonly DAL.QueryInformation query = new DAL.QueryInformation();
 
         /// <summary>
         /// Tid and Oid are strings here, while most other classes use long ids, so a caller holding
@@ -171,16 +171,16 @@ namespace BLL
 
         public long DeleteTradDetail(string Tid, string Oid, long shopid, SqlConnection connection)
         {
-            return query.DeleteTradedetail(Tid, Oid, shopid, connection);
+            return query.DeleteTradeDetail(Tid, Oid, shopid, connection);
         }
 
 
         /// <summary>
-        /// Uses the same Tid and shopid keys as FindTrade and returns the DataSet from GgetLogsic.
+        /// Uses the same Tid and shopid keys as FindTrade and returns the DataSet from GetLogistics.
         /// </summary>
         public DataSet GetGgetLogsic(string Tid, long shopid, SqlConnection connection)
         {
-            return query.GgetLogsic(Tid, shopid, connection);
+            return query.GetLogistics(Tid, shopid, connection);
         }
 
 
@@ -236,7 +236,7 @@ namespace BLL
         {
             // Here tid is a long, while UpdateLogicToTradeInfo takes it as a string; statue is
             // passed as text.
-            return main.UpdateTradeStatue(con, shopid, tid, statue);
+            return main.UpdateTradeStatus(con, shopid, tid, statue);
         }
 
 
@@ -254,12 +254,12 @@ namespace BLL
         private readonly DAL.SetHisChildInformation child = new DAL.SetHisChildInformation();
         public long SetHisChildInformation(List<TradeDetail> list, string con)
         {
-            return child.GetTeadeDetail(list, con);
+            return child.GetTradeDetail(list, con);
         }
 
         public long UpdateChildList(List<TradeDetail> list, string con)
         {
-            return child.UpdateOrserList(list, con);
+            return child.UpdateOrderList(list, con);
         }
 
         public long DeleteChildTrade(List<TradeDetail> list,string con)
@@ -271,14 +271,14 @@ namespace BLL
         {
             // As with HisMainTable.GetPrintInfo, the sql string is built by the caller and passed
             // through unchanged.
-            return child.GetPrintChiledInfo(con, sql);
+            return child.GetPrintChildInfo(con, sql);
         }
 
         public long UpdateDeatilStatue(string con, long shopid, long tid, string statue)
         {
-            // Only UpdateDetailStatue is called here. Header status goes through
+            // Only UpdateDetailStatus is called here. Header status goes through
             // HisMainTable.UpdateStatue, which is a separate call.
-            return child.UpdateDetailStatue(con, shopid, tid, statue);
+            return child.UpdateDetailStatus(con, shopid, tid, statue);
         }
 
     }
@@ -342,8 +342,8 @@ namespace BLL
 
         public long DeleteSingleGic(long shopid, long tid, string con)
         {
-            // Removes by shopid and tid through DeleteInportLogic; no list is needed.
-            return logic.DeleteInportLogic(shopid, tid, con);
+            // Removes by shopid and tid through DeleteImportLogic; no list is needed.
+            return logic.DeleteImportLogic(shopid, tid, con);
         }
     }
 
@@ -370,7 +370,7 @@ namespace BLL
     //將解析之後的產品表入庫
     public class GoodsStore
     {
-        private readonly DAL.GetComIformation info = new DAL.GetComIformation();
+        private readonly DAL.GetComInformation info = new DAL.GetComInformation();
         public long SetComIformation(List<Commondity> list, string con, int Is_Syn)
         {
             return info.GetList(list, con, Is_Syn);
@@ -390,8 +390,8 @@ namespace BLL
 
         public string GetGoodTitile(string con, string append)
         {
-            // Passes append through with con and returns the string from GetGoodTitile unchanged.
-            return info.GetGoodTitile(con, append);
+            // Passes append through with con and returns the string from GetGoodTitle unchanged.
+            return info.GetGoodTitle(con, append);
         }
     }
 
@@ -635,8 +635,8 @@ namespace BLL
         /// </summary>
         public long Update_OutSid(long shopid, string out_sid, string company)
         {
-            // Passes out_sid and company for one shop to UpdatenOut_sid.
-            return shop.UpdatenOut_sid(shopid, out_sid, company);
+            // Passes out_sid and company for one shop to UpdateOut_sid.
+            return shop.UpdateOut_sid(shopid, out_sid, company);
         }
 
 
