@@ -108,7 +108,7 @@ namespace DALFactory
         public bool IncrementalTradingDetailInformation(string appKey, string appsecret, string session, DateTime startTime, DateTime endTime, long shopid, List<Trade> list, string con)
             => AddTrades(list, Trades(appKey, appsecret, session, startTime, endTime), shopid, con, true);
 
-        public bool UpodateSingleTrade(List<Trade> list, string appKey, string appsecret, string session, long shopid, long tid, string con)
+        public bool UpdateSingleTrade(List<Trade> list, string appKey, string appsecret, string session, long shopid, long tid, string con)
             => AddTrades(list, FullTrade(appKey, appsecret, session, tid), shopid, con, true);
 
         public bool GetNewIncrementalTradingDetailInformation(string appKey, string appsecret, string session, DateTime startTime, DateTime endTime, long shopid, List<Trade> list, string con)
@@ -129,7 +129,7 @@ namespace DALFactory
         public bool IncrementalTradingInformation(string appKey, string appsecret, string session, DateTime startTime, DateTime endTime, long shopid, List<TradeDetail> list, string con)
             => AddItems(list, Trades(appKey, appsecret, session, startTime, endTime), shopid, con, true);
 
-        public bool GetSingleDetailTrad(List<TradeDetail> list, string appKey, string appsecret, string session, long shopid, long tid, string con)
+        public bool GetSingleDetailTrade(List<TradeDetail> list, string appKey, string appsecret, string session, long shopid, long tid, string con)
             => AddItems(list, FullTrade(appKey, appsecret, session, tid), shopid, con, true);
 
         public bool GetNewIncrementalChildTradingDetailInformation(string appKey, string appsecret, string session, DateTime startTime, DateTime endTime, long shopid, List<TradeDetail> list, string con)

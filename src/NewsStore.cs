@@ -438,7 +438,7 @@ namespace BLL
 
         public bool GetHisChildSingleIncrementalList(List<TradeDetail> list, string appKey, string appsecret, string session, long shopid, long tid, string con)
         {
-            return childIn.GetSingleDetailTrad(list, appKey, appsecret, session, shopid, tid, con);
+            return childIn.GetSingleDetailTrade(list, appKey, appsecret, session, shopid, tid, con);
         }
 
         public bool GetNewHisChildIncrementalList(string appKey, string appsecret, string session, DateTime startTime, DateTime endTime, long shopid, List<TradeDetail> list, string con)
@@ -524,9 +524,9 @@ namespace BLL
 
         public bool GetHisChilSingleIncremental(List<Trade> list, string appKey, string appsecret, string session, long shopid, long tid, string con)
         {
-            // Takes a List<Trade> and forwards to UpodateSingleTrade for one tid, together with
+            // Takes a List<Trade> and forwards to UpdateSingleTrade for one tid, together with
             // con.
-            return mainIn.UpodateSingleTrade(list, appKey, appsecret, session, shopid, tid, con);
+            return mainIn.UpdateSingleTrade(list, appKey, appsecret, session, shopid, tid, con);
         }
 
         public bool GetNewHisChilSingleIncremental(string appKey,string appsecret,string session,DateTime startTime,DateTime endTime,long shopid,List<Model.Trade> trad_list,string con)
