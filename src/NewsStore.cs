@@ -352,17 +352,17 @@ namespace BLL
     /// </summary>
     public class GoodsTable
     {
-        private readonly DALFactory.GetGood god = new DALFactory.GetGood();
+        private readonly DALFactory.GetGood good = new DALFactory.GetGood();
         public bool GetGoodList(string appKey, string appsecret, string session, long shopid, List<Commondity> list)
         {
             // Gathers goods for one shop with no time range, unlike the order wrappers.
-            return god.CommodityInformation(appKey, appsecret, session, shopid, list);
+            return good.CommodityInformation(appKey, appsecret, session, shopid, list);
         }
 
         public bool GetSingleGoods(List<Commondity> list, long shopid, long num_iid, string appKey, string appsecret, string session)
         {
             // Fetches one item by num_iid; the list comes first here, as in GetSingleSku.
-            return god.GetNewSingleGood(list, shopid, num_iid, appKey, appsecret, session);
+            return good.GetNewSingleGood(list, shopid, num_iid, appKey, appsecret, session);
         }
 
     }
